@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using TV_Schedule.Helper;
+
+namespace TV_Schedule.Converters
+{
+  public class CategoryVisibility :
+    IValueConverter
+  {
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      // Null shows the element; otherwise the attribute or element text is returned unchanged as
+      // the binding value.
+      return value == null ? Visibility.Visible : Common.GetXmlValue(value);
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+      return value;
+    }
+  }
+}
