@@ -7,6 +7,7 @@ namespace TV_Schedule.AppCode
             ReturnDate = 0,
             MovesDate = 1,
             MovedDate = 2,
+            Date = 3,
         }
 
         public enum Categories

@@ -538,7 +538,7 @@ namespace TV_Schedule.AppCode
                 foreach (TVEpisode ep in episodes.Values.SelectMany(list => list.Where(episode => episode.TvSeason.Show.Title == show.Title)))
                 {
                     Console.WriteLine("{2}\t{1:dddd dd-MM-yyyy}\t{3}\t{0}",
-                        ep.TvSeason.Title, ep.Date, ep.Date == null ? "" : "Season", ep.Date == null ? "0x0194" : "0x0191");
+                        ep.TvSeason.FullTitle, ep.Date, ep.Date == null ? "" : "Season", ep.Date == null ? "0x0194" : "0x0191");
                     foundEp = true;
                 }
 
