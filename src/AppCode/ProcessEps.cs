@@ -754,8 +754,8 @@ namespace TV_Schedule.AppCode
         private string GetBigBreaks(TVEpisode episode)
         {
             var toolbBreaks = "";
-            var breaksAfter = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternal == EpExternalTypes.BreakAfter).ToArray();
-            var breaksBefore = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternal == EpExternalTypes.BreakBefore).ToArray();
+            var breaksAfter = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternalFirst == EpExternalTypes.BreakAfter).ToArray();
+            var breaksBefore = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternalFirst == EpExternalTypes.BreakBefore).ToArray();
             // The i-th BreakAfter is paired with the i-th BreakBefore. Each gap runs from a week
             // after the last aired episode to a week before the return, and it has no end when the
             // break has no matching return.
