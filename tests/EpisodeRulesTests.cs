@@ -58,19 +58,20 @@ namespace TV_Schedule.Tests
         }
 
         [Fact]
-        public void LoneMove_MarksThePlaceholderAndTheMovedEpisode()
+        public void LoneMove_MarksThePlaceholderAndTheMovedEpisodeThenResumesTheWeek()
         {
+            // A moving Lone's Episode numbers the first slot it makes: the placeholder.
             var eps = TestSchedule.Episodes("""
                 <TVShow Status="Current"><Name>SameWeek</Name>
-                  <TVSeason Season="1">
+                  <TVSeason Season="1" Episodes="10">
                     <Date Type="Open" Date="2026-11-04" Episode="1" Day="Wed" />
-                    <Date Type="Lone" Date="2026-12-17" Moves="Yes" />
+                    <Date Type="Lone" Date="2026-12-17" Moves="Yes" Episode="7" Day="Thu" />
                   </TVSeason>
                 </TVShow>
                 <TVShow Status="Current"><Name>NextWeek</Name>
-                  <TVSeason Season="1">
+                  <TVSeason Season="1" Episodes="10">
                     <Date Type="Open" Date="2026-11-04" Episode="1" Day="Wed" />
-                    <Date Type="Lone" Date="2026-12-17" Moves="NextWeek" />
+                    <Date Type="Lone" Date="2026-12-17" Moves="NextWeek" Episode="6" />
                   </TVSeason>
                 </TVShow>
                 """);
@@ -87,11 +88,18 @@ namespace TV_Schedule.Tests
                 Assert.True(movedEp.IsMove);
                 Assert.Equal(EpExternalTypes.Lone, movedEp.TypeExternalFirst);
                 Assert.Equal(placeholder.EpisodeNumber + 1, movedEp.EpisodeNumber);
+
+                // After the move the weekly run goes on, on its own day, to the season's end.
+                var season = movedEp.TvSeason.TvEpisodes;
+                Assert.Equal(Enumerable.Range(1, 10).Cast<int?>(), season.Select(ep => ep.EpisodeNumber));
+                Assert.All(season, ep => Assert.Equal(Common.GetShowDay(ep.Date.Value), ep.Day));
+                Assert.True(season.Last().IsEnd);
+                Assert.Equal(ShowDays.Wed, season.Last().Day);
             }
 
             Assert.DoesNotContain(eps, ep => ep.TvSeason.Show.Title == "SameWeek" && ep.Type == EpInternalTypes.Skip);
-            var skip = On("NextWeek", new DateTime(2026, 12, 16));
-            Assert.Equal(EpInternalTypes.Skip, skip.Type);
+            var skip = Assert.Single(eps, ep => ep.TvSeason.Show.Title == "NextWeek" && ep.Type == EpInternalTypes.Skip);
+            Assert.Equal(new DateTime(2026, 12, 16), skip.Date);
             Assert.DoesNotContain(skip, skip.TvSeason.TvEpisodes);
         }
 

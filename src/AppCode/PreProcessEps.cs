@@ -197,10 +197,10 @@ namespace TV_Schedule.AppCode
                 if (dateCurr != null) epPrev.AdditionalDates.Add(new AdditionalDate(AdditionalDateTypes.MovesDate, dateCurr.Value));
 
                 // NextWeek also leaves a Skip entry totalMove days from the current date, so the
-                // vacated week slot is shown but not counted as a season episode.
+                // vacated week slot is shown but not counted as a season episode, nor numbered.
                 if (movesToNextWeek)
                     dates.Add(new TVEpisode(null, null, dateELast, dateCurr.Value.AddDays(totalMove),
-                        EpInternalTypes.Date, null, EpExternalTypes.Skip, episodeString,
+                        EpInternalTypes.Skip, null, EpExternalTypes.Skip, episodeString,
                         ref episodeNumber, false, false)
                         );
             }
@@ -472,8 +472,8 @@ namespace TV_Schedule.AppCode
                 {
                     case EpExternalTypes.BreakAfter: typeRest = EpExternalTypes.Break; break;
                     // A Lone takes on the previous type so it fits an ongoing run, except after
-                    // Open; typePrev is always given by the caller.
-                    case EpExternalTypes.Lone: typeRest = typePrev.Value; if (typeRest.Value == EpExternalTypes.Open) typeRest = null; break;
+                    // Open or a Skip slot; typePrev is always given by the caller.
+                    case EpExternalTypes.Lone: typeRest = typePrev.Value; if (typeRest.Value == EpExternalTypes.Open || typeRest.Value == EpExternalTypes.Skip) typeRest = null; break;
                 }
             }
         }

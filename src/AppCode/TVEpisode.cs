@@ -119,7 +119,8 @@ namespace TV_Schedule.AppCode
       // Lone single entries read TitleAfter; all others read Title.
       Title = Common.GetAttributeValue(episodeElement, "", !IsSingleHost || IsMultiEpHost ? "Title" : "TitleAfter");
 
-      Day = GetDay(EpisodeElement, date, forReal);
+      // A Lone's own Day names only its own episode; the episodes after it take their date's weekday.
+      Day = GetDay(forReal && IsSingleHost && !IsMultiEpHost ? null : EpisodeElement, date, forReal);
 
       int year = 0;
 
