@@ -136,9 +136,9 @@ namespace TV_Schedule
 			   	Refresh();
 				SetDaySelectorVisibility(false);
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				throw ex;
+				throw;
 			}
 		}
 
@@ -152,9 +152,9 @@ namespace TV_Schedule
 				BindXml(tv);
 				RenderDaySelectorDays();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				throw ex;
+				throw;
 			}
 		}
 
@@ -480,6 +480,7 @@ namespace TV_Schedule
 					}
 					else
 					{
+						ShowDate();
 						processEps.StatFilterString = statString;
 						processEps.IsStatFilter = true;
 						IsStatFilterLeftClick = isLeftClick;

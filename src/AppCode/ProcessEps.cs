@@ -671,7 +671,7 @@ namespace TV_Schedule.AppCode
         {
             // multiple values
             if (!string.IsNullOrEmpty(episode.BingeReleased))
-                infos.Add(string.Format("Season {0}: Episodes {1}", episode.TvSeason.Season.Value, episode.BingeReleased));
+                infos.Add(string.Format("Season {0}: Episodes {1}", episode.TvSeason.SeasonString, episode.BingeReleased));
         }
         private AdditionalDate GetAdditionalDate(TVEpisode episode, AdditionalDateTypes dateType)
         {
@@ -723,7 +723,7 @@ namespace TV_Schedule.AppCode
         private static string GetEpisodeEpNumOrDate(TVEpisode episode)
         {
             return episode.TvSeason.IsByEpisode ? $" {episode.EpisodeString}" :
-                   episode.IsSpecial ? "" : episode.Date.Value.ToString(" d/MMM/yyyy");
+                   episode.IsSpecial ? "" : episode.Date?.ToString(" d/MMM/yyyy");
         }
         private string GetEpisodeCount(TVEpisode episode)
         {
@@ -905,7 +905,7 @@ namespace TV_Schedule.AppCode
             else
                 endMonth = SeasonStartMonths[index + 1];
             // The end month is the month before the next season starts, so a season starting in
-            // June ends in May.
+            // June ends in August.
             endMonth--;
             var endDate = new DateTime(endYear, endMonth, DateTime.DaysInMonth(endYear, endMonth));
             // Example: Date 10 May 2024 is on or after 3 May (28 days before the 31 May end), so

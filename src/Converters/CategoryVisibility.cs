@@ -11,9 +11,9 @@ namespace TV_Schedule.Converters
   {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-      // Null shows the element; otherwise the attribute or element text is returned unchanged as
-      // the binding value.
-      return value == null ? Visibility.Visible : Common.GetXmlValue(value);
+      // Null shows the element; otherwise the attribute or element text, or a Visibility already
+      // set, is parsed as the Visibility to use.
+      return value == null ? Visibility.Visible : Enum.Parse(typeof(Visibility), Common.GetXmlValue(value).ToString());
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
