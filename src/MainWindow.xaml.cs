@@ -74,7 +74,7 @@ namespace TV_Schedule
 
         private bool IsDaySelectorVisible { get; set; }
         private DispatcherTimer IncrementDay = new DispatcherTimer();
-        private DispatcherTimer InitalReaload = new DispatcherTimer();
+        private DispatcherTimer InitialReload = new DispatcherTimer();
 
 		/// <summary>
 		/// A stat filter lists a whole week, so the previous and next buttons step seven days while
@@ -104,12 +104,12 @@ namespace TV_Schedule
 			IncrementDay.Tick += IncrementDay_Tick;
 			ScheduleNextDay();
 
-			InitalReaload.Tick += (s, e) => Reload();
+			InitialReload.Tick += (s, e) => Reload();
 			// TimeSpan(10) is ten ticks, about one microsecond. The first load is queued on the
 			// dispatcher rather than run inside the constructor, so it happens once the window is
 			// up. Reload stops this timer first, so it fires only once.
-			InitalReaload.Interval = new TimeSpan(10);
-			InitalReaload.Start();
+			InitialReload.Interval = new TimeSpan(10);
+			InitialReload.Start();
 		}
 
 		#endregion Main
@@ -120,14 +120,14 @@ namespace TV_Schedule
 		{
 			try
 			{
-                InitalReaload.Stop();
+                InitialReload.Stop();
 
 				// The current dictionary is passed by ref and may be replaced. The result is
 				// stored back only after loading and processing succeed.
 				var episodes = this.Episodes;
 
 				var tv = preProcessEps.LoadAndValidateTvScheduleXml(TV_SCHEDULE_LOC);
-                preProcessEps.ProcessEpisdoes(tv, ref episodes);
+                preProcessEps.ProcessEpisodes(tv, ref episodes);
 
                 this.Episodes = episodes;
 

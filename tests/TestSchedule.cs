@@ -32,7 +32,7 @@ namespace TV_Schedule.Tests
             var preProcessEps = new PreProcessEps();
             var schedule = preProcessEps.LoadAndValidateTvScheduleXml(path);
             Dictionary<long, List<TVEpisode>> episodes = null;
-            preProcessEps.ProcessEpisdoes(schedule, ref episodes);
+            preProcessEps.ProcessEpisodes(schedule, ref episodes);
             return episodes;
         }
 

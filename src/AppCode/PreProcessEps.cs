@@ -54,7 +54,7 @@ namespace TV_Schedule.AppCode
         /// Controls a large chunk of the conversion process
         /// </summary>
         /// <param name="_schedule">The schedule XML document</param>
-        public void ProcessEpisdoes(XDocument _schedule, ref Dictionary<long, List<TVEpisode>> episodes)
+        public void ProcessEpisodes(XDocument _schedule, ref Dictionary<long, List<TVEpisode>> episodes)
         {
             episodes = new Dictionary<long, List<TVEpisode>>();
 
@@ -505,9 +505,9 @@ namespace TV_Schedule.AppCode
             if (int.TryParse(episodeString, out episode)) episodeNumber = episode;
         }
 
-        public string GetAttributeValue(XElement xElement, string element, string atrribute)
+        public string GetAttributeValue(XElement xElement, string element, string attribute)
         {
-            return Common.GetAttributeValue(xElement, element, atrribute);
+            return Common.GetAttributeValue(xElement, element, attribute);
         }
 
         private void AddEpisodeToShow(TVEpisode episode, ref Dictionary<long, List<TVEpisode>> episodes, TVSeason tvSeason)

@@ -591,8 +591,8 @@ namespace TV_Schedule.AppCode
                 // The short form omits the date of the move, and the return text is lower-cased so
                 // it reads "Moves to X when it returns on ...".
                 var moving = AddMovingDate(episode, movingDateOn, true);
-                var returninging = AddReturnDate(episode, movingDateOn, true);
-                infos.Add(string.Format("{0} when it {1}", moving, returninging));
+                var returning = AddReturnDate(episode, movingDateOn, true);
+                infos.Add(string.Format("{0} when it {1}", moving, returning));
                 return true;
             }
             else
@@ -753,7 +753,7 @@ namespace TV_Schedule.AppCode
         }
         private string GetBigBreaks(TVEpisode episode)
         {
-            var toolbBreaks = "";
+            var toolBreaks = "";
             var breaksAfter = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternalFirst == EpExternalTypes.BreakAfter).ToArray();
             var breaksBefore = episode.TvSeason.TvEpisodes.Where(ep => ep.TypeExternalFirst == EpExternalTypes.BreakBefore).ToArray();
             // The i-th BreakAfter is paired with the i-th BreakBefore. Each gap runs from a week
@@ -763,10 +763,10 @@ namespace TV_Schedule.AppCode
             {
                 var br0 = breaksAfter[i];
                 var br1 = (i < breaksBefore.Count() ? breaksBefore[i] : null);
-                toolbBreaks += "\r\n" + DisplayDate(br0.Date.Value.AddDays(7)) + (br1 != null ? " to " + DisplayDate(br1.Date.Value.AddDays(-7)) : "");
+                toolBreaks += "\r\n" + DisplayDate(br0.Date.Value.AddDays(7)) + (br1 != null ? " to " + DisplayDate(br1.Date.Value.AddDays(-7)) : "");
             }
-            if (!string.IsNullOrEmpty(toolbBreaks)) toolbBreaks = "\r\nBIG BREAKS" + toolbBreaks;
-            return toolbBreaks;
+            if (!string.IsNullOrEmpty(toolBreaks)) toolBreaks = "\r\nBIG BREAKS" + toolBreaks;
+            return toolBreaks;
         }
         private string GetOtherSeasons(TVEpisode episode, Dictionary<long, List<TVEpisode>> allEpisodes)
         {

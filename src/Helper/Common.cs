@@ -57,14 +57,14 @@ namespace TV_Schedule.Helper
     }
 
     /// <summary>
-    /// For XElements, get the value of the passed atrribute.
+    /// For XElements, get the value of the passed attribute.
     /// A search string may be optionally passed in to get the value for the attribute from an
     /// XElement's child.
     /// </summary>
     /// <param name="xElement">The XElement to get attribute value from.</param>
     /// <param name="element">An optional search string to get an XElement's child.</param>
-    /// <param name="atrribute">The attribute to return the value of.</param>
-    public static string GetAttributeValue(XElement xElement, string element, string atrribute)
+    /// <param name="attribute">The attribute to return the value of.</param>
+    public static string GetAttributeValue(XElement xElement, string element, string attribute)
     {
       // Every missing step (element, child or attribute) yields an empty string rather than null,
       // so callers can test with IsNullOrEmpty.
@@ -77,7 +77,7 @@ namespace TV_Schedule.Helper
       if (subElement == null)
         return "";
 
-      var xAttribute = subElement.Attribute(atrribute);
+      var xAttribute = subElement.Attribute(attribute);
 
       if (xAttribute == null)
         return "";

@@ -3,9 +3,9 @@ using System.Xml.Linq;
 
 namespace TV_Schedule.Extensions
 {
-  public static class XElementExtentions
+  public static class XElementExtensions
   {
-    #region line number extentions
+    #region line number extensions
 
     /// <summary>
     /// The cast needs the document loaded with LoadOptions.SetLineInfo; otherwise it yields 0.
