@@ -77,13 +77,13 @@ namespace TV_Schedule.AppCode
                     Statuses? seasonStatus = GetShowStatus(seasonE);
                     bool seasonIsEpisodedSeason = GetAttributeValue(seasonE, "", "ByEpisode") == "Yes";
                     // Only seasons listed by episode can have SeriesType Regular.
-                    bool seasonIsSport = seasonIsEpisodedSeason && GetAttributeValue(seasonE, "", "SeriesType") == "Regular";
+                    bool seasonIsRegularSeries = seasonIsEpisodedSeason && GetAttributeValue(seasonE, "", "SeriesType") == "Regular";
                     string seasonNo = GetAttributeValue(seasonE, "", "Season");
                     bool seasonIsEnd = GetAttributeValue(seasonE, "", "End") == "Yes";
                     string seasonEpisodes = GetAttributeValue(seasonE, "", "Episodes");
 
                     TVSeason season = new TVSeason(show, seasonTitle, seasonWebLink, seasonStatus,
-                        seasonIsEpisodedSeason, seasonIsSport, seasonNo, seasonIsEnd, seasonEpisodes);
+                        seasonIsEpisodedSeason, seasonIsRegularSeries, seasonNo, seasonIsEnd, seasonEpisodes);
 
                     // List of ordered episodes that only DateTimes are relevant to them, and no logic has been applied
                     List<TVEpisode> epsRaw = new List<TVEpisode>();

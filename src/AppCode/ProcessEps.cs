@@ -733,14 +733,14 @@ namespace TV_Schedule.AppCode
             // "roughly" is added when an end date exists but the end is not marked as specified.
             if ((!hasEndDate || !lastEpisode.IsEndSpecified) && hasEndDate) endInfoDate = "roughly " + endInfoDate;
             var epNum = episode.TvSeason.EpisodesNum;
-            bool hasAtLeastOne = epNum.HasValue;
+            bool hasEpisodesNum = epNum.HasValue;
             string toolep;
-            if (hasAtLeastOne || hasEndDate)
+            if (hasEpisodesNum || hasEndDate)
             {
                 // Without a stored episode total, the last episode's number is used and marked
                 // "roughly".
-                var epCount = (hasAtLeastOne ? epNum.Value.ToString() : lastEpisode.EpisodeString) + " episodes";
-                if (!hasAtLeastOne) epCount = "roughly " + epCount;
+                var epCount = (hasEpisodesNum ? epNum.Value.ToString() : lastEpisode.EpisodeString) + " episodes";
+                if (!hasEpisodesNum) epCount = "roughly " + epCount;
                 toolep = $"{endInfoDate} ({epCount})";
             }
             else
