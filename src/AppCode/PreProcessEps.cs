@@ -123,9 +123,9 @@ namespace TV_Schedule.AppCode
                 bool movesToNextWeek = episodeMove == "NextWeek";
                 bool movesAfterBreak = episodeMove == "AfterBreak";
 
-                // Only types whose enum value is above 2 carry their own Date attribute; lower
-                // types inherit the running date.
-                if ((int)epType > 2)
+                // Only types after Month carry their own Date attribute; Tba, Season and Month
+                // inherit the running date.
+                if (epType > EpExternalTypes.Month)
                 {
                     string date = GetAttributeValue(entity, "", "Date");
                     if (!string.IsNullOrEmpty(date))
@@ -213,11 +213,11 @@ namespace TV_Schedule.AppCode
             {
                 TVEpisode episode = episodesIn[currEpI];
 
-                // Types with enum value 3 or lower are one-off dated entries: they are taken out
+                // Types up to Plus are one-off dated entries: they are taken out
                 // of the raw list and stored directly, so the weekly pass never sees them. The
                 // index is not advanced after a removal because the next item shifts into this
                 // slot.
-                if ((int)episode.TypeExternal > 3)
+                if (episode.TypeExternal > EpExternalTypes.Plus)
                 {
                     ++currEpI;
                 }

@@ -199,7 +199,7 @@ namespace TV_Schedule.AppCode
                 // date, else the last undated one (Ticks -1), else the last one before the current
                 // date.
                 var e2 = e1.FirstOrDefault(epB => epB.Ticks >= Ticks) ??
-                         e1.LastOrDefault(epB => epB.Ticks == -1) ??
+                         e1.LastOrDefault(epB => epB.Ticks == Common.DATE_TBD_KEY) ??
                          e1.LastOrDefault(epB => epB.Ticks < Ticks);
                 eps.Add(e2);
             }
@@ -910,7 +910,7 @@ namespace TV_Schedule.AppCode
             var endDate = new DateTime(endYear, endMonth, DateTime.DaysInMonth(endYear, endMonth));
             // Example: Date 10 May 2024 is on or after 3 May (28 days before the 31 May end), so
             // the window moves on to 31 Aug 2024; on 10 Apr 2024 it stays at 31 May 2024.
-            if (Date >= endDate.AddDays(-28)) // 28 days release range
+            if (Date >= endDate.AddDays(-DATE_RADAR_DAYS)) // 28 days release range
             {
                 index++;
                 if (index >= SeasonEndMonths.Length) index = 0;

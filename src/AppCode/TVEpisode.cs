@@ -84,9 +84,9 @@ namespace TV_Schedule.AppCode
       EpisodeString = episodeString;
       AdditionalDates = new List<AdditionalDate>();
 
-      // Internal types 6 and 7 reuse the current number without advancing it; all others take it
-      // and post-increment, e.g. 5 becomes 5 while the counter moves to 6.
-      if ((int)Type != 6 && (int)Type != 7)
+      // Skip and Break reuse the current number without advancing it; all others take it and
+      // post-increment, e.g. 5 becomes 5 while the counter moves to 6.
+      if (Type != EpInternalTypes.Skip && Type != EpInternalTypes.Break)
       {
         EpisodeNumber = episodeNumber++;
       }
