@@ -220,7 +220,7 @@ namespace TV_Schedule.AppCode
                 reader = XmlReader.Create(xmlReader, settings);
                 // Load throws when the document fails DTD validation, so TV.xml is written only
                 // for a document that validates.
-                XDocument doc = XDocument.Load(reader);
+                XDocument.Load(reader);
                 tv.Save("TV.xml");
             }
             finally
@@ -315,7 +315,6 @@ namespace TV_Schedule.AppCode
             var category_xml = GetCategoryXml(category, header, visibleEps.Count(), headerVisibility, visibility);
             foreach (TVEpisode episode in visibleEps)
             {
-                var TvShow = episode.TvSeason.Show;
                 var showXml = GetShowXml(category, episode, allEpisodes);
                 category_xml.Add(showXml);
             }
@@ -443,7 +442,7 @@ namespace TV_Schedule.AppCode
                     int countSubstatNumbers = stat.SubStatistics.Count + 1;
                     String[] substatNumbers = new String[countSubstatNumbers], substatTitles = new String[countSubstatNumbers];
                     substatNumbers[j++] = stat.Count.ToString();
-                    substatTitles[k++] = stat.Title.ToString();
+                    substatTitles[k++] = stat.Title;
                     foreach (var substats in stat.SubStatistics.Select(s => s.Count))
                         substatNumbers[j++] = substats.ToString();
                     foreach (var substatTitle in stat.SubStatistics.Select(s => s.Title))
